@@ -1,0 +1,75 @@
+using System.Globalization;
+
+namespace UI.Localization
+{
+	public class MartianCultureInfo : CultureInfo
+	{
+		public MartianCultureInfo()
+			: base("af-ZA")
+		{
+		}
+
+		public override string DisplayName
+		{
+			get
+			{
+				return EnglishName;
+			}
+		}
+
+		public override string EnglishName
+		{
+			get
+			{
+				return "Martian";
+			}
+		}
+
+		public override string NativeName
+		{
+			get
+			{
+				return Martian.Generate(EnglishName);
+			}
+		}
+
+		public override string Name
+		{
+			get
+			{
+				return "ma";
+			}
+		}
+
+		public override string TwoLetterISOLanguageName
+		{
+			get
+			{
+				string name = Name;
+				return name;
+			}
+		}
+
+		public override string ThreeLetterISOLanguageName
+		{
+			get
+			{
+				return "mat";
+			}
+		}
+
+		public override string ThreeLetterWindowsLanguageName
+		{
+			get
+			{
+				return "MAT";
+			}
+		}
+
+		public override string ToString()
+		{
+			string name = Name;
+			return name;
+		}
+	}
+}
