@@ -197,10 +197,10 @@ public class PropertiesResourceReader : IResourceReader
                     // the value "=v".
                     TrimEquals = kStrictKeyValueSeparators.IndexOf(c) != -1;
                     
-                    if (index >= line.Length)
+                    if (++index >= line.Length)
                         break;
                     
-                    c = line[++index];
+                    c = line[index];
                 }
                 
                 if (index >= line.Length)
@@ -722,8 +722,9 @@ public class PropertiesResourceSet : ResourceSet
                     // set the resource set parent to the 'neighboring' culture
                     if (nextRs != null)
                         rs.mParent = nextRs;
-                    // no neutral culture, so use invariant culture as the parent
-                    else if (invRs != null)
+                    // no neutral culture, so use invariant culture as the parent, unless rs is
+                    // that set itself (the invariant culture loads the neutral file as its own)
+                    else if (invRs != null && invRs != rs)
                         rs.mParent = invRs;
                 }
             }

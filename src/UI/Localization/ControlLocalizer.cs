@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Reflection;
 using System.Windows.Forms;
-using UI.Localization.Resources;
+using Resources;
 
 namespace UI.Localization
 {

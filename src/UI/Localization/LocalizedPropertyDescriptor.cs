@@ -1,7 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Drawing.Design;
-using UI.Localization.Resources;
+using Resources;
 
 namespace UI.Localization
 {
