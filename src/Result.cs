@@ -1565,10 +1565,9 @@ public class Result : Exception
 				// an inner exception and 2 more arguments give 5.
 				int newParamsCnt = result.mParams.Length - 1 + innerParamsCnt +
 					(result.InnerException == null ? 0 : 1);
-				if (newParamsCnt > 0)
-					newParams = new object[newParamsCnt];
-				// When newParamsCnt is 0, newParams stays null. This copy and the later ones only
-				// run when there is something to copy.
+				// newParams is made even when newParamsCnt is 0, so the copies below always have a
+				// target and the rebuilt result keeps an argument list for its text.
+				newParams = new object[newParamsCnt];
 				if (innerResult.mParams != null)
 					Array.Copy(innerResult.mParams, 0, newParams, 0, innerParamsCnt);
 				int iNewDestCnt = innerParamsCnt;
