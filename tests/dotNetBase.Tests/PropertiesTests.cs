@@ -113,7 +113,7 @@ public class PropertiesTests
 	public void ManagersAreFoundByNameFolderAndFacility()
 	{
 		string dir = NewFolder();
-		File.WriteAllText(Path.Combine(dir, "FacOne.properties"), "FACONE_FACILITY_NUMBER=77\nFAC_KEY=one\n");
+		File.WriteAllText(Path.Combine(dir, "FacOne.properties"), "FACONE_FACILITY_NUMBER=777\nFAC_KEY=one\n");
 		File.WriteAllText(Path.Combine(dir, "FacTwo.properties"), "ONLY_IN_TWO=two\n");
 		File.WriteAllText(Path.Combine(dir, "Other.txt"), "not a properties file\n");
 		Assert.Equal(2, ResManagerEx.AddMatchingRscMgrs("Fac.*", dir));
@@ -121,13 +121,13 @@ public class PropertiesTests
 		Assert.Equal(0, ResManagerEx.AddMatchingRscMgrs("Fac.*", Path.Combine(dir, "missing")));
 
 		ResManagerEx one = ResManagerEx.GetRscMgr("FacOne", dir);
-		Assert.Equal(77u, one.Facility);
+		Assert.Equal(777u, one.Facility);
 		Assert.Equal(2, ResManagerEx.GetRscMgrs("^Fac", dir).Length);
 		// a key of another manager is found through this one
 		Assert.Equal("two", one.GetString("ONLY_IN_TWO"));
 		Assert.Equal("FacTwo", one.GetFacilityName("ONLY_IN_TWO"));
 		Assert.Equal(0u, one.GetFacilityNumber("NOT_IN_ANY_FILE"));
-		Assert.Equal("one", ResManagerEx.GetString("FAC_KEY", 77u));
+		Assert.Equal("one", ResManagerEx.GetString("FAC_KEY", 777u));
 		Assert.Throws<MissingManifestResourceException>(() => ResManagerEx.GetString("FAC_KEY", 0xABCu));
 	}
 }

@@ -17,7 +17,7 @@ namespace UI.Localization
 			foreach (string path in files)
 			{
 				string text = Path.GetFileNameWithoutExtension(path);
-				text = text.Substring(text.IndexOf('_') + 1);
+				text = text.Substring(text.IndexOf('_') + 1).Replace('_', '-');
 				if (!list.Contains(text))
 				{
 					list.Add(text);

@@ -42,7 +42,8 @@ namespace UI.Localization
 					if (item.GetType().Equals(typeof(LocalizedPropertyAttribute)))
 					{
 						LocalizedPropertyAttribute localizedPropertyAttribute = (LocalizedPropertyAttribute)item;
-						return StringTable.GetString(localizedPropertyAttribute.Description);
+						if (localizedPropertyAttribute.Description != null)
+							return StringTable.GetString(localizedPropertyAttribute.Description);
 					}
 				}
 				return mBasePropertyDescriptor.Description;

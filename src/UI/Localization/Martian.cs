@@ -49,11 +49,11 @@ namespace UI.Localization
 		static Martian()
 		{
 			SUBSTITUTIONS = new Hashtable(60, 0.7f);
-			SUBSTITUTIONS['A'] = "";
-			SUBSTITUTIONS['B'] = "";
+			SUBSTITUTIONS['A'] = "АＡ";
+			SUBSTITUTIONS['B'] = "ΒҌ";
 			SUBSTITUTIONS['C'] = "匚ÇＣ";
 			SUBSTITUTIONS['D'] = "ÐＤ";
-			SUBSTITUTIONS['E'] = "";
+			SUBSTITUTIONS['E'] = "Éє";
 			SUBSTITUTIONS['F'] = "斤ＦϜ";
 			SUBSTITUTIONS['G'] = "Ｇ";
 			SUBSTITUTIONS['H'] = "卄Ｈ";
@@ -69,11 +69,11 @@ namespace UI.Localization
 			SUBSTITUTIONS['R'] = "只尺沢Ｒ";
 			SUBSTITUTIONS['S'] = "丂Ｓ";
 			SUBSTITUTIONS['T'] = "千䃥Ｔ";
-			SUBSTITUTIONS['U'] = "";
+			SUBSTITUTIONS['U'] = "ÙúÚÛÜͷαｕ";
 			SUBSTITUTIONS['V'] = "Ｖ";
 			SUBSTITUTIONS['W'] = "山Ｗ";
 			SUBSTITUTIONS['X'] = "Ｘ";
-			SUBSTITUTIONS['Y'] = "";
+			SUBSTITUTIONS['Y'] = "ÝЎγＹ";
 			SUBSTITUTIONS['Z'] = "乙之Ｚ";
 			SUBSTITUTIONS['?'] = "¿";
 			SUBSTITUTIONS['!'] = "¡";
@@ -91,7 +91,7 @@ namespace UI.Localization
 			SUBSTITUTIONS['l'] = "ｌムﾕ";
 			SUBSTITUTIONS['m'] = "ᄊｍ";
 			SUBSTITUTIONS['n'] = "ñｎה";
-			SUBSTITUTIONS['o'] = "";
+			SUBSTITUTIONS['o'] = "ÒÓÔÕÖØｏοσﾛ";
 			SUBSTITUTIONS['p'] = "þｐ";
 			SUBSTITUTIONS['q'] = "ｑ";
 			SUBSTITUTIONS['r'] = "ｒ";
@@ -100,7 +100,7 @@ namespace UI.Localization
 			SUBSTITUTIONS['u'] = "µùúûüｕ";
 			SUBSTITUTIONS['v'] = "ｖѵ";
 			SUBSTITUTIONS['w'] = "ｗѡ";
-			SUBSTITUTIONS['y'] = "";
+			SUBSTITUTIONS['y'] = "ýｙγ";
 			SUBSTITUTIONS['z'] = "ｚ";
 			SUBSTITUTIONS[' '] = "_";
 			SUBSTITUTIONS['.'] = "。．｡";

@@ -24,7 +24,7 @@ namespace Alvovio.UI.Localization
 	    /// </summary>
             foreach (string file in localeFiles) {
                 string localeName = Path.GetFileNameWithoutExtension(file);
-                localeName = localeName.Substring(localeName.IndexOf('_') + 1);
+                localeName = localeName.Substring(localeName.IndexOf('_') + 1).Replace('_', '-');
                 if (!localeFileNames.Contains(localeName)) {
                     localeFileNames.Add(localeName);
                 }

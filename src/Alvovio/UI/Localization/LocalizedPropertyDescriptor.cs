@@ -48,6 +48,7 @@ namespace Alvovio.UI.Localization
                     if (attrib.GetType().Equals(typeof(LocalizedPropertyAttribute)))
                     {
                         string nameToken = (attrib as LocalizedPropertyAttribute).Description;
+                        if (nameToken == null) break; // no description key: the base description
                         string translatedValue = Alvovio.Resources.StringTable.GetString(nameToken);
                         return translatedValue;
                     }
