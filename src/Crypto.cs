@@ -407,7 +407,7 @@ public class Crypto
         }
         status = status + ":";
 
-        if (Info.IV.Length != 0) // skip data when there is no IV
+        if (Info.keydata.Length != 0) // skip empty key data
         {
             status = status + byteArrayToHexString(Info.keydata);
         }
