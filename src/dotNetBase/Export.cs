@@ -298,7 +298,7 @@ namespace dotNetBase
 
 		/// <summary>
 		/// Writes each table as a quoted header line followed by quoted data lines, all separated
-		/// by commas. Embedded quotes are not doubled. With several tables, each table's header
+		/// by commas. Embedded quotes are doubled. With several tables, each table's header
 		/// follows straight after the previous table's rows.
 		/// </summary>
 		private void WriteCSV(DataSet dsExport, StreamWriter s)
@@ -313,7 +313,7 @@ namespace dotNetBase
 				{
 					// value starts empty for each table because AddText clears it after every
 					// write.
-					value += "\"" +  dc.ToString() + "\"";
+					value += "\"" +  dc.ToString().Replace("\"", "\"\"") + "\"";
 					if(i != dt.Columns.Count - 1)
 					{
 						value += ",";
@@ -331,7 +331,7 @@ namespace dotNetBase
 					object[] items = dr.ItemArray;
 					for(int j = 0; j < items.Length; j++)
 					{
-						value = value + "\"" + items.GetValue(j).ToString() + "\"";
+						value = value + "\"" + items.GetValue(j).ToString().Replace("\"", "\"\"") + "\"";
 						if(j != dt.Columns.Count - 1)
 						{
 							value += ",";

@@ -23,8 +23,9 @@ namespace dotNetBase
 		/// <param name="MaximumLogFileSize">Tamaño máximo en Mb del Log</param>
 		public static void InitInstance(TraceSwitch Switch, String AbsoluteLogFileName, int MaximumLogFileSize)
 		{
-			// Replaces the global Log without stopping the previous instance's listener, which
-			// therefore stays registered in Trace.Listeners.
+			// The previous instance's listener is stopped, so it leaves Trace.Listeners.
+			if (Log != null)
+				Log.StopListening();
 			Log = new TextLogger(Switch, AbsoluteLogFileName, MaximumLogFileSize);
 		}
 
@@ -37,7 +38,7 @@ namespace dotNetBase
 		{
 			// A size of -1 disables rollover, because CopyToOldFile only rotates when
 			// maxLogFileSize is greater than 0.
-			Log = new TextLogger(Switch, AbsoluteLogFileName,  -1);
+			InitInstance(Switch, AbsoluteLogFileName,  -1);
 		}
     
 		#endregion
