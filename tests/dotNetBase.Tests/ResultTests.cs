@@ -34,6 +34,8 @@ public class ResultTests
 	public void CodeLeadsBackToTheName()
 	{
 		Result byName = new Result("NBASE_ERR_INVALID_ARGS");
+		// error bits, the CRC-32 facility of NBaseResults (0xED8), the low half of the name's CRC-32
+		Assert.Equal(0xEED890B1u, byName.GetCode());
 		Result byCode = new Result(byName.GetCode());
 		Assert.Equal("NBASE_ERR_INVALID_ARGS", byCode.GetSymName());
 		Assert.Equal(byName.Message, byCode.Message);
