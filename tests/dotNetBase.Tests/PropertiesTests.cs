@@ -17,7 +17,7 @@ public class PropertiesTests
 	}
 
 	[Fact]
-	public void PropertiesFilesAreReadAndLookedUpByCulture()
+	public async Task PropertiesFilesAreReadAndLookedUpByCulture()
 	{
 		string dir = NewFolder();
 		File.WriteAllText(Path.Combine(dir, "propjob.properties"),
@@ -56,8 +56,9 @@ public class PropertiesTests
 				Assert.Equal("Hello {0} and {1}", inv.GetString("GREETING"));
 				return Record.Exception(() => inv.GetString("NOT_IN_ANY_FILE"));
 			});
-			Assert.True(lookup.Wait(TimeSpan.FromSeconds(30)), "a missing key under the invariant culture hangs");
-			Assert.IsType<MissingManifestResourceException>(lookup.Result);
+			// a missing key under the invariant culture must throw, not hang
+			Assert.Same(lookup, await Task.WhenAny(lookup, Task.Delay(TimeSpan.FromSeconds(30))));
+			Assert.IsType<MissingManifestResourceException>(await lookup);
 		}
 		finally
 		{
