@@ -40,9 +40,10 @@ namespace UI.Tests
 			// a test process has no entry assembly: the example's strings are added as a plug-in's
 			StringTable.DisableEntryAssembly();
 			StringTable.AddDynamicallyLoadedAssembly(typeof(MainForm).Assembly);
+			string location = StringTable.ResourceLocation;
 			StringTable.ResourceLocation = TestStrings.Folder;
 			StringTable.AddDynamicallyLoadedAssembly(typeof(LocalizationTests).Assembly);
-			StringTable.ResourceLocation = "[{0}]../Shared";
+			StringTable.ResourceLocation = location;
 		}
 
 		[Fact]
