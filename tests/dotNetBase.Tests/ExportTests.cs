@@ -70,13 +70,21 @@ public class ExportTests
 		Assert.Equal("b<c>&", back.Tables["Data"].Rows[1]["Name"]);
 	}
 
+	/// <summary>The Excel XML export, parsed, with the prefix ss for its namespace.</summary>
+	static XmlDocument Spreadsheet(DataSet ds, int[] widths, out XmlNamespaceManager ns)
+	{
+		XmlDocument doc = new XmlDocument();
+		doc.LoadXml(Write(ds, Export.ExportFormat.EXCELXML, null, widths));
+		ns = new XmlNamespaceManager(doc.NameTable);
+		ns.AddNamespace("ss", "urn:schemas-microsoft-com:office:spreadsheet");
+		return doc;
+	}
+
 	[Fact]
 	public void ExcelXmlHasWidthsAndNumberStyles()
 	{
-		XmlDocument doc = new XmlDocument();
-		doc.LoadXml(Write(Sample(), Export.ExportFormat.EXCELXML, null, new[] { 0, 80 }));
-		XmlNamespaceManager ns = new XmlNamespaceManager(doc.NameTable);
-		ns.AddNamespace("ss", "urn:schemas-microsoft-com:office:spreadsheet");
+		XmlNamespaceManager ns;
+		XmlDocument doc = Spreadsheet(Sample(), new[] { 0, 80 }, out ns);
 		XmlNodeList sheets = doc.SelectNodes("//ss:Worksheet", ns);
 		Assert.Equal(1, sheets.Count);
 		Assert.Equal("Report", ((XmlElement)sheets[0]).GetAttribute("ss:Name"));
@@ -99,10 +107,8 @@ public class ExportTests
 		table.Columns.Add("N", typeof(int));
 		for (int i = 0; i < 34500; i++)
 			table.Rows.Add(i);
-		XmlDocument doc = new XmlDocument();
-		doc.LoadXml(Write(ds, Export.ExportFormat.EXCELXML, null, null));
-		XmlNamespaceManager ns = new XmlNamespaceManager(doc.NameTable);
-		ns.AddNamespace("ss", "urn:schemas-microsoft-com:office:spreadsheet");
+		XmlNamespaceManager ns;
+		XmlDocument doc = Spreadsheet(ds, null, out ns);
 		XmlNodeList sheets = doc.SelectNodes("//ss:Worksheet", ns);
 		Assert.Equal(2, sheets.Count);
 		Assert.Equal("Report1", ((XmlElement)sheets[0]).GetAttribute("ss:Name"));

@@ -16,6 +16,15 @@ public class PropertiesTests
 		return dir;
 	}
 
+	static Hashtable Read(string path)
+	{
+		Hashtable read = new Hashtable();
+		IDictionaryEnumerator e = new PropertiesResourceReader(path).GetEnumerator();
+		while (e.MoveNext())
+			read[e.Key] = e.Value;
+		return read;
+	}
+
 	[Fact]
 	public async Task PropertiesFilesAreReadAndLookedUpByCulture()
 	{
@@ -29,10 +38,7 @@ public class PropertiesTests
 			"UNTRANSLATED=only in base\n");
 		File.WriteAllText(Path.Combine(dir, "propjob_fr.properties"), "GREETING=Bonjour %1 et %2\n");
 
-		Hashtable read = new Hashtable();
-		IDictionaryEnumerator e = new PropertiesResourceReader(Path.Combine(dir, "propjob.properties")).GetEnumerator();
-		while (e.MoveNext())
-			read[e.Key] = e.Value;
+		Hashtable read = Read(Path.Combine(dir, "propjob.properties"));
 		Assert.Equal(5, read.Count);
 		Assert.Equal("Hello {0} and {1}", read["GREETING"]);
 		Assert.Equal("first second", read["LONG"]);
@@ -82,10 +88,7 @@ public class PropertiesTests
 			"dup = first\n" +
 			"dup = second\n" +
 			"bare\n");
-		Hashtable read = new Hashtable();
-		IDictionaryEnumerator e = new PropertiesResourceReader(path).GetEnumerator();
-		while (e.MoveNext())
-			read[e.Key] = e.Value;
+		Hashtable read = Read(path);
 		Assert.Equal("c", read["a=b"]);
 		Assert.Equal("=v", read["k"]);
 		Assert.Equal("value here", read["spaced"]);
