@@ -443,6 +443,10 @@ public class Crypto
             setIV(info.IV);
             initialize(info.keydata);
         }
+        else
+        {
+            throw new Result("NBASE_ERR_INVALID_ARGS");
+        }
     }
 
     /**  
@@ -516,7 +520,7 @@ public class Crypto
         {
             byte[] plaintBytes;
 
-            plaintBytes = data;
+            plaintBytes = (byte[])data.Clone();
 
             for (int i = 0; i < plaintBytes.Length; i++)
             {
@@ -566,7 +570,7 @@ public class Crypto
         {
             byte[] plaintBytes;
 
-            plaintBytes = data;
+            plaintBytes = (byte[])data.Clone();
 
             for (int i = 0; i < plaintBytes.Length; i++)
             {

@@ -78,6 +78,8 @@ public class EncryptDecryptData
 
             for (i = 0; i < encryptedString.Length; i++)
             {
+                if (HexToInt(encryptedString[i]) < 0 || HexToInt(encryptedString[i + 1]) < 0)
+                    throw new Exception("Hex string holds a character that is not hex");
                 d[j] = (Byte)(HexToInt(encryptedString[i++]) * 16 + HexToInt(encryptedString[i]));
                 j++;
             }

@@ -166,9 +166,11 @@ namespace Alvovio {
             if (!stream.CanRead) {
                 throw new IOException("Could not read the stream.");
             }
-            // The number of bytes actually read is not checked, so a short read leaves trailing
-            // zeros in the buffer, which then fail decryption.
-            stream.Read(encrypedData, 0, bytesLengthToRead);
+            // A stream may return fewer bytes than asked for in one call, so reading goes on until
+            // the count is reached or the stream ends.
+            int bytesRead = 0, count;
+            while (bytesRead < bytesLengthToRead && (count = stream.Read(encrypedData, bytesRead, bytesLengthToRead - bytesRead)) > 0)
+                bytesRead += count;
             return Unprotect(encrypedData);
         }
 
@@ -229,8 +231,8 @@ namespace Alvovio {
            // 16 bytes of entropy; the same array must be passed to Unprotect, so data protected by
            // one instance can only be unprotected by an instance holding this exact array.
            byte[] byteRandomEntropy = new byte[0x10];
-           RNGCryptoServiceProvider rng = new RNGCryptoServiceProvider();
-           rng.GetBytes(byteRandomEntropy);
+           using (RNGCryptoServiceProvider rng = new RNGCryptoServiceProvider())
+               rng.GetBytes(byteRandomEntropy);
            return byteRandomEntropy;
         }
     }

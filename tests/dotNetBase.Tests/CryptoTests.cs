@@ -52,8 +52,11 @@ public class CryptoTests
 		Crypto xor = new Crypto(CryptoAlgorithm.internalXOR);
 		xor.initialize();
 		byte[] data = { 0x00, 0x0F, 0xFF };
-		Assert.Equal(new byte[] { 0xFF, 0xF0, 0x00 }, xor.Encrypt(data));
-		Assert.Equal(new byte[] { 0x00, 0x0F, 0xFF }, xor.Decrypt(data));
+		byte[] encrypted = xor.Encrypt(data);
+		Assert.Equal(new byte[] { 0x00, 0x0F, 0xFF }, data);
+		Assert.Equal(new byte[] { 0xFF, 0xF0, 0x00 }, encrypted);
+		Assert.Equal(new byte[] { 0x00, 0x0F, 0xFF }, xor.Decrypt(encrypted));
+		Assert.Equal(new byte[] { 0xFF, 0xF0, 0x00 }, encrypted);
 		Assert.Null(xor.Encrypt(null));
 		Assert.Equal("NBASE_ERR_INVALID_ARGS", Assert.Throws<Result>(() => xor.exportKey()).GetSymName());
 		Assert.Equal("NBASE_ERR_INVALID_ARGS", Assert.Throws<Result>(() => xor.setIV(new byte[8])).GetSymName());
@@ -103,6 +106,15 @@ public class CryptoTests
 		Assert.Equal(stream.Length, written);
 		stream.Position = 0;
 		Assert.Equal(Plain, plain.UnprotectFromStream(written, stream));
+		// a stream may hand out fewer bytes than asked for in one read
+		Assert.Equal(Plain, plain.UnprotectFromStream(written, new TrickleStream(stream.ToArray())));
+	}
+
+	/// <summary>A stream that hands out at most five bytes a read.</summary>
+	class TrickleStream : MemoryStream
+	{
+		public TrickleStream(byte[] data) : base(data) { }
+		public override int Read(byte[] buffer, int offset, int count) { return base.Read(buffer, offset, Math.Min(count, 5)); }
 	}
 
 	[Fact]
