@@ -58,8 +58,8 @@ public class PropertiesResourceReader : IResourceReader
         mDict = new Hashtable();
 
         // Create stream reader with UTF8 default encoding and BOM test enabled
-        StreamReader sr = new StreamReader(mPath, new System.Text.UTF8Encoding(), true);
-        Load(sr);
+        using (StreamReader sr = new StreamReader(mPath, new System.Text.UTF8Encoding(), true))
+            Load(sr);
     }
 
     /// <summary>
@@ -578,13 +578,16 @@ public class PropertiesResourceSet : ResourceSet
 
     /// <summary>Find a resource set in our cached resource sets
     /// </summary>
+    /// <param name="resourceFolder">the folder holding the properties file</param>
     /// <param name="baseName">the base name of the properties file without locale and extension</param>
     /// <param name="cultureInfo">the culture of the set, null for the invariant culture</param>
     /// <returns>the cached resource set, or null if not found</returns>
-    private static PropertiesResourceSet Find (string baseName, CultureInfo cultureInfo)
+    private static PropertiesResourceSet Find (string resourceFolder, string baseName, CultureInfo cultureInfo)
     {
         if (gAllSets != null)
         {
+            // A set read from another folder is another file, even under the same base name.
+            string folder = System.IO.Path.GetFullPath(resourceFolder).TrimEnd(System.IO.Path.DirectorySeparatorChar).ToLower();
             // first find any existing PropertiesResourceSet that matches this condition
             foreach(PropertiesResourceSet prs in gAllSets)
             {
@@ -592,7 +595,8 @@ public class PropertiesResourceSet : ResourceSet
                 // Base names compare case-insensitively, so "Messages" and "messages" share a set.
                 if ((cultureInfo == null && (prs.CultureInfo == null || prs.CultureInfo == CultureInfo.InvariantCulture)
                      || (cultureInfo != null && cultureInfo.Equals(prs.CultureInfo)))
-                    && baseName.ToLower().CompareTo(prs.BaseName.ToLower()) == 0)
+                    && baseName.ToLower().CompareTo(prs.BaseName.ToLower()) == 0
+                    && folder == System.IO.Path.GetDirectoryName(((PropertiesResourceReader) prs.Reader).Path).ToLower())
                     return prs;
             }
         }
@@ -625,7 +629,7 @@ public class PropertiesResourceSet : ResourceSet
         // (basename_ll), then the neutral file (basename). The sets found are chained child to
         // parent so that GetString can fall back through them. cultureInfo must not be null,
         // because it is dereferenced below.
-        PropertiesResourceSet rs = Find(baseName, cultureInfo);
+        PropertiesResourceSet rs = Find(resourceFolder, baseName, cultureInfo);
         if (rs == null)
         {
             string filename = null;
@@ -660,7 +664,7 @@ public class PropertiesResourceSet : ResourceSet
                     twoLetterCi = new CultureInfo(cultureInfo.TwoLetterISOLanguageName);
                     
                     // reuse an existing set if possible
-                    nextRs = Find(baseName, twoLetterCi);
+                    nextRs = Find(resourceFolder, baseName, twoLetterCi);
                     if (nextRs == null && createIfNotExists)
                     {
                         filename = PropertiesResourceReader.GetFileNameForBasePlusCulture(baseName, twoLetterCi.Name);
@@ -683,13 +687,13 @@ public class PropertiesResourceSet : ResourceSet
             // invariant culture
             if (invRs == null && createIfNotExists)
             {
-                invRs = Find(baseName, null);
+                invRs = Find(resourceFolder, baseName, null);
                 if (invRs == null)
                 {
                     filename = PropertiesResourceReader.GetFileNameForBasePlusCulture(baseName, null);
                     nextName = System.IO.Path.Combine(resourceFolder, filename);
                     if (System.IO.File.Exists(nextName))
-                        invRs = new PropertiesResourceSet(nextName, twoLetterCi);
+                        invRs = new PropertiesResourceSet(nextName, CultureInfo.InvariantCulture);
                 }
             }
             
@@ -1123,18 +1127,19 @@ public class ResManagerEx : System.Resources.ResourceManager
     {
         // The locale suffix is removed before building the key. "messages_zh_CN" drops 6
         // characters and "messages_fr" drops 3, and then the key "MESSAGES_FACILITY_NUMBER" is
-        // looked up. The Chinese check has to come first because its suffix is longer.
+        // looked up. The Chinese check has to come first because its suffix is longer. A name
+        // that holds the language elsewhere, such as "my_french" in French, is kept whole.
         string facilityNameLocale = mFacilityName;
         // Remove the locale from the facility name
         // NOTE: ordering is important, local-zh_CN, local-zh_TW, other remove _xx
         if (mFacilityName.Contains("_" + Culture.TwoLetterISOLanguageName))
         {
-            if (Culture.LCID == CULTURE_ZH_CN_LCID ||
-                Culture.LCID == CULTURE_ZH_TW_LCID)
+            if ((Culture.LCID == CULTURE_ZH_CN_LCID ||
+                Culture.LCID == CULTURE_ZH_TW_LCID) && mFacilityName.LastIndexOf("_zh") == mFacilityName.Length - 6)
             {
                 facilityNameLocale = mFacilityName.Remove(mFacilityName.Length - 6, 6);
             }
-            else
+            else if (mFacilityName.EndsWith("_" + Culture.TwoLetterISOLanguageName))
                 facilityNameLocale = mFacilityName.Remove(mFacilityName.Length - 3, 3);
         }
 
@@ -1376,7 +1381,7 @@ public class ResManagerEx : System.Resources.ResourceManager
         for (int i = 0; i < formatStr.Length; i++)
         {
             char c = formatStr[i];
-            if (c == '{') 
+            if (c == '{' && i + 1 < formatStr.Length) 
             { 
                 c = formatStr[++i];
                 if (c >= '0' && c <= '9') result = Math.Max(result, (c - '0'));

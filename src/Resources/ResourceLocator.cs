@@ -92,8 +92,8 @@ namespace Resources
             {
                 try
                 {
-                    referencedAssembly = Assembly.LoadFrom(System.IO.Path.ChangeExtension(
-                        System.IO.Path.Combine(System.IO.Path.GetDirectoryName(assembly.Location), referencedAssemblyName.Name), ".dll"));
+                    referencedAssembly = Assembly.LoadFrom(
+                        System.IO.Path.Combine(System.IO.Path.GetDirectoryName(assembly.Location), referencedAssemblyName.Name + ".dll"));
                 }
                 catch (System.Exception)
                 {

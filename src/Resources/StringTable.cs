@@ -15,6 +15,7 @@ namespace Resources
     public class StringTable
     {
         static object resourceLocationLock = new object();
+        static object instanceLock = new object();
 
         /// <summary>
         /// Workstation installation
@@ -106,8 +107,11 @@ namespace Resources
 
         public static void AddDynamicallyLoadedAssembly(Assembly dynamicAssembly)
         {
-            StringTable fixedService = Instance;
-            fixedService.AddAssembly(dynamicAssembly);
+            lock (instanceLock)
+            {
+                StringTable fixedService = Instance;
+                fixedService.AddAssembly(dynamicAssembly);
+            }
         }
 
         /// <summary>
@@ -251,16 +255,19 @@ namespace Resources
         {
             get
             {
-                // Built once. An entry assembly that is null at that moment is not looked up
-                // again.
-                if (msStringTable == null)
+                // Built once, by one thread while the others wait. An entry assembly that is null
+                // at that moment is not looked up again.
+                lock (instanceLock)
                 {
-                    // Lazy initialization will break
-                    // if the initial invocation of
-                    // GetString occurs but the
-                    // EntryAssembly has not been set.
+                    if (msStringTable == null)
+                    {
+                        // Lazy initialization will break
+                        // if the initial invocation of
+                        // GetString occurs but the
+                        // EntryAssembly has not been set.
 
-                    msStringTable = new StringTable();
+                        msStringTable = new StringTable();
+                    }
                 }
                 return msStringTable;
             }

@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Resources;
@@ -132,6 +133,13 @@ namespace UI.Tests
 
 			Alvovio.Resources.ResourceLocator.AddDynamicallyLoadedAssembly(typeof(LocalizationTests).Assembly);
 			Assert.NotNull(Alvovio.Resources.ResourceLocator.GetManifestResourceStream("dotNetBase.Tests.runner.json"));
+
+			// a dotted name that binding cannot find is the file of that whole name beside the referrer
+			string plugin = Path.Combine(PropertiesTests.NewFolder(), "Sample.Plugin.dll");
+			File.Copy(typeof(ResourceLocator).Assembly.Location, plugin);
+			Assembly referrer = Assembly.ReflectionOnlyLoadFrom(plugin);
+			foreach (Type locator in new[] { typeof(ResourceLocator), typeof(Alvovio.Resources.ResourceLocator) })
+				Assert.NotNull(locator.GetMethod("LoadReferencedAssembly", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { referrer, new AssemblyName("Sample.Plugin") }));
 		}
 
 		[Fact]
@@ -161,7 +169,7 @@ namespace UI.Tests
 			string bin = Path.GetDirectoryName(typeof(LocalizationTests).Assembly.Location);
 			foreach (string file in new[] { "LocalesProbe.exe", "dotNetBase.dll" })
 				File.Copy(Path.Combine(bin, file), Path.Combine(dir, file));
-			foreach (string file in new[] { "App.properties", "App_fr.properties", "App_fr_FR.properties", "App_ma.properties" })
+			foreach (string file in new[] { "App.properties", "App_fr.properties", "App_fr_FR.properties", "App_ma.properties", "App_Main_fr.properties" })
 				File.WriteAllText(Path.Combine(dir, file), "");
 
 			ProcessStartInfo start = new ProcessStartInfo("mono", "LocalesProbe.exe");

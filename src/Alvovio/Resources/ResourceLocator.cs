@@ -62,7 +62,7 @@ namespace Alvovio.Resources
             {
                 try
                 {
-                    string path = Path.ChangeExtension(Path.Combine(Path.GetDirectoryName(assembly.Location), referencedAssemblyName.Name), ".dll");
+                    string path = Path.Combine(Path.GetDirectoryName(assembly.Location), referencedAssemblyName.Name + ".dll");
                     referencedAssembly = Assembly.LoadFrom(path);
                 }
                 catch (Exception)

@@ -52,7 +52,8 @@ namespace Alvovio.Resources
 
         public static void AddDynamicallyLoadedAssembly(Assembly dynamicAssembly)
         {
-            Instance.AddAlvovioAssembly(dynamicAssembly);
+            lock (instanceLock)
+                Instance.AddAlvovioAssembly(dynamicAssembly);
         }
 
         public static void DisableEntryAssembly()
@@ -210,6 +211,7 @@ namespace Alvovio.Resources
         }
 
         static StringTable msStringTable = null;
+        static object instanceLock = new Object();
         static object resourceLocationLock = new Object();
 
         static string theResourceLocation = "[{0}]../Shared";
@@ -223,7 +225,11 @@ namespace Alvovio.Resources
         {
             get
             {
-                if (msStringTable == null) msStringTable = new StringTable();
+                // One table for all threads: the first lookups or registrations wait for it.
+                lock (instanceLock)
+                {
+                    if (msStringTable == null) msStringTable = new StringTable();
+                }
                 return msStringTable;
             }
         }

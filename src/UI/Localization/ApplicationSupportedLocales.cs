@@ -57,7 +57,14 @@ namespace UI.Localization
 			{
 				return new MartianCultureInfo();
 			}
-			return System.Globalization.CultureInfo.GetCultureInfo(localeName);
+			try
+			{
+				return System.Globalization.CultureInfo.GetCultureInfo(localeName);
+			}
+			catch (CultureNotFoundException)
+			{
+				return null;
+			}
 		}
 	}
 }

@@ -91,7 +91,11 @@ namespace Alvovio.UI.Localization
 		/// <summary>
 		/// Retrieve culture that is not Martian.
 		/// </summary>
-                return System.Globalization.CultureInfo.GetCultureInfo(localeName);
+                try {
+                    return System.Globalization.CultureInfo.GetCultureInfo(localeName);
+                } catch (CultureNotFoundException) {
+                    return null;
+                }
 	    }
        }
    }
