@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using Microsoft.Win32;
@@ -121,7 +122,7 @@ namespace dotNetBase
 			sb.Append("<html xmlns=\"http://www.w3.org/1999/xhtml\">" + CRLF);
 			sb.Append("<head>" + CRLF);
 			sb.Append("<META HTTP-EQUIV=\"Content-Type\" CONTENT=\"text/html; charset=UTF-8\">" + CRLF);
-			sb.Append("<title>" + reportName + "</title>" + CRLF);
+			sb.Append("<title>" + FixString(reportName) + "</title>" + CRLF);
 			sb.Append("<style type=\"text/css\">" + CRLF);
 			sb.Append(CRLF);
 			sb.Append("div.ReportTitle {" + CRLF);
@@ -367,7 +368,7 @@ namespace dotNetBase
 				"xmlns:ss=\"urn:schemas-microsoft-com:office:spreadsheet\"" + CRLF +
 				"xmlns:html=\"http://www.w3.org/TR/REC-html40\">"  + CRLF +
 				"<DocumentProperties xmlns=\"urn:schemas-microsoft-com:office:office\">" + CRLF +
-				"<Title>" + reportName + " as of " + DateTime.Now + "</Title>" + CRLF + "</DocumentProperties>" + CRLF;
+				"<Title>" + FixString(reportName) + " as of " + DateTime.Now + "</Title>" + CRLF + "</DocumentProperties>" + CRLF;
 
 			string excelStyle = "<Styles>" + CRLF +
 				"  <Style ss:ID=\"Default\" ss:Name=\"Normal\">" + CRLF + 
@@ -412,11 +413,14 @@ namespace dotNetBase
 			bool splitToMultiSheets = false;
 			
 			//Check if row count exceeds MAXIMUM_ROW_COUNT
+			int totalRowCount = 0;
 			foreach(DataTable dt in dsExport.Tables)
 			{
-				// The check uses >= while the split below fires when the running count reaches the
-				// limit, so a table of exactly 34500 rows already gets a numbered sheet name.
-				if(dt.Rows.Count >= MAXIMUM_ROW_COUNT)
+				// The split below fires when the running count of all tables' rows reaches the
+				// limit, so the rows of all tables are added up here, and a table of exactly 34500
+				// rows already gets a numbered sheet name.
+				totalRowCount += dt.Rows.Count;
+				if(totalRowCount >= MAXIMUM_ROW_COUNT)
 				{
 					splitToMultiSheets = true;
 					break;
@@ -425,7 +429,7 @@ namespace dotNetBase
 			
 			//Create worksheet with title
 			string sheetTitle = "<Worksheet ss:Name=\"";
-			sheetTitle += reportName;
+			sheetTitle += FixString(reportName);
 			if(splitToMultiSheets)
 			{
 				sheetTitle += sheetCount.ToString();
@@ -485,7 +489,7 @@ namespace dotNetBase
 						value += "</Worksheet>" + CRLF;
 						
 						//Sheet title
-						value += "<Worksheet ss:Name=\"" + reportName + sheetCount.ToString() + "\">" + CRLF;
+						value += "<Worksheet ss:Name=\"" + FixString(reportName) + sheetCount.ToString() + "\">" + CRLF;
 						value += "<Table>" + CRLF;
 
 						//Topic titles
@@ -535,9 +539,9 @@ namespace dotNetBase
 						}
 
 						// Trimming and escaping happen after the type is chosen. Number cells
-						// therefore carry the value's ToString text, whose decimal separator
-						// follows the current culture.
-						string fixedValue = FixString(dr[dc].ToString().Trim());
+						// carry the invariant culture's text, whose decimal separator is the
+						// point that spreadsheet XML reads whatever the current culture.
+						string fixedValue = FixString((colType == "Number" ? Convert.ToString(dr[dc], CultureInfo.InvariantCulture) : dr[dc].ToString()).Trim());
 						value += "<Cell ss:StyleID=\"" + colStyle + "\"><Data ss:Type=\"" + colType + "\">" + fixedValue + "</Data></Cell>" + CRLF;
 					}
 
@@ -596,6 +600,7 @@ namespace dotNetBase
 			if(rk != null)
 			{
 				checkExcelInstalled = true;
+				rk.Close();
 			}
 			return (checkExcelInstalled);
 		}
@@ -611,6 +616,7 @@ namespace dotNetBase
 			if(rk != null)
 			{
 				checkExcelInstalled = true;
+				rk.Close();
 			}
 			return(checkExcelInstalled);
 		}
@@ -659,7 +665,9 @@ namespace dotNetBase
 			{
 
 				//We are bringing the excel path from registry using windows api for excel
-				string excelPath = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths\excel.exe\").GetValue("").ToString();
+				string excelPath;
+				using (RegistryKey rk = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths\excel.exe\"))
+					excelPath = rk.GetValue("").ToString();
 
 				// The path is quoted so that file names with spaces reach Excel as a single
 				// argument.
@@ -693,7 +701,7 @@ namespace dotNetBase
 		private static string FixString(string input)
 		{
 			//Fix know problems
-			return input.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;");
+			return input.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;").Replace("\"", "&quot;");
 		}
 	}
 }

@@ -344,6 +344,9 @@ namespace dotNetBase
 			// the file can exceed the limit by one message.
 			lock(this)
 			{
+				// Without a file of its own there is nothing to rotate, and the write goes on.
+				if (logFileInfo == null)
+					return;
 				logFileInfo.Refresh();
 				if (maxLogFileSize>0 && logFileInfo.Exists && logFileInfo.Length > maxLogFileSize * MB_CONVERSION)
 				{
@@ -357,10 +360,18 @@ namespace dotNetBase
 						myTextListener.Dispose();
 					}
 
-					if (File.Exists(logFileName + ".old"))
-						File.Delete(logFileName + ".old");
+					// When the move fails, for example while another process holds the file, the
+					// file stays as it is and a new listener goes on writing to it.
+					try
+					{
+						if (File.Exists(logFileName + ".old"))
+							File.Delete(logFileName + ".old");
 				
-					File.Move(logFileName, logFileName + ".old");
+						File.Move(logFileName, logFileName + ".old");
+					}
+					catch (IOException)
+					{
+					}
 
 					// The new listener does not get TraceOutputOptions.DateTime, unlike the one
 					// made in StartListening.

@@ -46,11 +46,15 @@ namespace dotNetBase
 		/// </summary>
 		public void AddRootAttributes(string[,] rootAttributesPair)
 		{
-			this.rootAttributes		= rootAttributesPair;
+			// The lock keeps an entry written by another thread from being overwritten by this save.
+			lock(this)
+			{
+				this.rootAttributes		= rootAttributesPair;
 
-			XmlDocument	oDoc       	= this.GetLogDoc();
-			AddAllRootAttributes(oDoc, rootAttributesPair);
-			oDoc.Save(this.logFileName);
+				XmlDocument	oDoc       	= this.GetLogDoc();
+				AddAllRootAttributes(oDoc, rootAttributesPair);
+				oDoc.Save(this.logFileName);
+			}
 		}
 
 		private XmlLogger(TraceSwitch Switch, string AbsoluteLogFileName, string rootNode, int MaximumLogFileSize)
@@ -350,8 +354,9 @@ namespace dotNetBase
 					oMsg.SetAttribute(sLOCAL_TIME.Replace(' ', '_'), DateTime.Now.ToShortDateString() + " " + DateTime.Now.ToString("T"));
 
 					// The child element is named after the exception's full type name, for example
-					// System.IO.IOException.
-					XmlElement oEx = oDoc.CreateElement(ex.GetType().UnderlyingSystemType.ToString().Replace(' ', '_'));
+					// System.IO.IOException. Characters that no XML name may hold, such as the '+' of
+					// a nested type, are encoded as XmlConvert does.
+					XmlElement oEx = oDoc.CreateElement(XmlConvert.EncodeLocalName(ex.GetType().UnderlyingSystemType.ToString().Replace(' ', '_')));
 					oMsg.AppendChild(oEx);
 
 					XmlElement oExMsg = oDoc.CreateElement(eMESSAGE.Replace(' ', '_'));

@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Globalization;
 using System.IO;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -20,14 +21,14 @@ public class ExportTests
 		data.Columns.Add("Price", typeof(decimal));
 		data.Rows.Add("c \"q\"", 1, 2m);
 		data.Rows.Add("b<c>&", 2, 3m);
-		data.Rows.Add("plain", 3, 4m);
+		data.Rows.Add("plain", 3, 4.5m);
 		return ds;
 	}
 
-	static string Write(DataSet ds, Export.ExportFormat format, string summary, int[] widths)
+	static string Write(DataSet ds, Export.ExportFormat format, string summary, int[] widths, string name = "Report")
 	{
 		MemoryStream stream = new MemoryStream();
-		new Export("Report").ExportDataSet(ds, stream, format, summary, widths);
+		new Export(name).ExportDataSet(ds, stream, format, summary, widths);
 		return new StreamReader(new MemoryStream(stream.ToArray())).ReadToEnd();
 	}
 
@@ -43,7 +44,7 @@ public class ExportTests
 			"\"Name\",\"Count\",\"Price\"\r\n" +
 			"\"c \"\"q\"\"\",\"1\",\"2\"\r\n" +
 			"\"b<c>&\",\"2\",\"3\"\r\n" +
-			"\"plain\",\"3\",\"4\"\r\n", Write(Sample(), Export.ExportFormat.CSV, null, null));
+			"\"plain\",\"3\",\"4.5\"\r\n", Write(Sample(), Export.ExportFormat.CSV, null, null));
 	}
 
 	[Fact]
@@ -71,10 +72,10 @@ public class ExportTests
 	}
 
 	/// <summary>The Excel XML export, parsed, with the prefix ss for its namespace.</summary>
-	static XmlDocument Spreadsheet(DataSet ds, int[] widths, out XmlNamespaceManager ns)
+	static XmlDocument Spreadsheet(DataSet ds, int[] widths, out XmlNamespaceManager ns, string name = "Report")
 	{
 		XmlDocument doc = new XmlDocument();
-		doc.LoadXml(Write(ds, Export.ExportFormat.EXCELXML, null, widths));
+		doc.LoadXml(Write(ds, Export.ExportFormat.EXCELXML, null, widths, name));
 		ns = new XmlNamespaceManager(doc.NameTable);
 		ns.AddNamespace("ss", "urn:schemas-microsoft-com:office:spreadsheet");
 		return doc;
@@ -84,10 +85,21 @@ public class ExportTests
 	public void ExcelXmlHasWidthsAndNumberStyles()
 	{
 		XmlNamespaceManager ns;
-		XmlDocument doc = Spreadsheet(Sample(), new[] { 0, 80 }, out ns);
+		XmlDocument doc;
+		// numbers are written with a decimal point whatever the culture
+		CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+		Thread.CurrentThread.CurrentCulture = new CultureInfo("fr-FR");
+		try
+		{
+			doc = Spreadsheet(Sample(), new[] { 0, 80 }, out ns, "R&D <\"Q1\">");
+		}
+		finally
+		{
+			Thread.CurrentThread.CurrentCulture = culture;
+		}
 		XmlNodeList sheets = doc.SelectNodes("//ss:Worksheet", ns);
 		Assert.Equal(1, sheets.Count);
-		Assert.Equal("Report", ((XmlElement)sheets[0]).GetAttribute("ss:Name"));
+		Assert.Equal("R&D <\"Q1\">", ((XmlElement)sheets[0]).GetAttribute("ss:Name"));
 		XmlNodeList columns = doc.SelectNodes("//ss:Column", ns);
 		Assert.Equal("150", ((XmlElement)columns[0]).GetAttribute("ss:Width"));
 		Assert.Equal("80", ((XmlElement)columns[1]).GetAttribute("ss:Width"));
@@ -96,6 +108,7 @@ public class ExportTests
 		Assert.Equal("Integer", ((XmlElement)cells[1]).GetAttribute("ss:StyleID"));
 		Assert.Equal("Decimal", ((XmlElement)cells[2]).GetAttribute("ss:StyleID"));
 		Assert.Equal("Number", ((XmlElement)cells[2].FirstChild).GetAttribute("ss:Type"));
+		Assert.Equal("4.5", cells[2].InnerText);
 		Assert.Equal("b<c>&", doc.SelectSingleNode("//ss:Row[4]/ss:Cell[1]", ns).InnerText);
 	}
 

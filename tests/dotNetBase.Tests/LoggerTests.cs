@@ -40,6 +40,15 @@ public class LoggerTests
 		Assert.EndsWith(" - 41", lines[2]);
 		Assert.StartsWith("Count: ", lines[3]);
 		Assert.EndsWith(" - 42", lines[3]);
+
+		// with no file of its own, the logger writes to the listeners there are
+		StringWriter seen = new StringWriter();
+		TextWriterTraceListener listener = new TextWriterTraceListener(seen);
+		Trace.Listeners.Add(listener);
+		TextLogger.InitInstance(WarningsAndErrors(), null);
+		TextLogger.Log.LogError("no file of its own");
+		Trace.Listeners.Remove(listener);
+		Assert.Contains(" - Error- no file of its own", seen.ToString());
 	}
 
 	[Fact]
@@ -71,6 +80,11 @@ public class LoggerTests
 		Assert.Equal(day + ".xml", Utilities.GetNewXmlLogfileName());
 	}
 
+	class NestedException : Exception
+	{
+		public NestedException() : base("nested") { }
+	}
+
 	[Fact]
 	public void XmlLoggerWritesOneWellFormedDocument()
 	{
@@ -82,6 +96,7 @@ public class LoggerTests
 		log.WriteWarningMessage("Disk Check", "disk full");
 		log.WriteErrorObject("Count", 42);
 		log.WriteException("Failure", new IOException("broken pipe"));
+		log.WriteException("Inner", new NestedException());
 		log.WriteWarningStringValuePair("Pair", new string[,] { { "Key One", "v1" }, { "Key2", "v2" } });
 		XmlDocument fragment = new XmlDocument();
 		fragment.LoadXml("<Detail><Item>x</Item></Detail>");
@@ -98,6 +113,8 @@ public class LoggerTests
 		Assert.Equal("42", root["Count"]["int"].InnerText);
 		Assert.Equal("Error", root["Count"].GetAttribute("Level"));
 		Assert.Equal("broken pipe", root["Failure"]["System.IO.IOException"]["Message"].InnerText);
+		Assert.Equal(typeof(NestedException).ToString(), XmlConvert.DecodeName(root["Inner"].FirstChild.Name));
+		Assert.Equal("nested", root["Inner"].FirstChild["Message"].InnerText);
 		Assert.Equal("v1", root["Pair"]["Key_One"].InnerText);
 		Assert.Equal("v2", root["Pair"]["Key2"].InnerText);
 		Assert.Equal("x", root["Raw"]["Detail"]["Item"].InnerText);
