@@ -700,7 +700,9 @@ namespace dotNetBase
 		/// <param name="input"></param>
 		private static string FixString(string input)
 		{
-			//Fix know problems
+			//Fix know problems; a null report name stays null, which concatenates as empty
+			if (input == null)
+				return null;
 			return input.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;").Replace("\"", "&quot;");
 		}
 	}
