@@ -140,14 +140,13 @@ namespace UI.Localization
 
 		private static bool IsWordChar(char c)
 		{
-			bool result = char.IsLetterOrDigit(c) || c == '-';
-			return result;
+			return char.IsLetterOrDigit(c) || c == '-';
 		}
 
 		private static char GetSubstChar(char c)
 		{
 			gSubstCharNum++;
-			if (gSubstCharNum % 4 == 1)
+			if (gSubstCharNum % SUBSTCHAR_MOD == 1)
 			{
 				if (gSubstCharNum == 1)
 				{
@@ -158,12 +157,12 @@ namespace UI.Localization
 				}
 				if (SUBSTITUTIONS.Contains(c))
 				{
-					string text = (string)SUBSTITUTIONS[c];
-					int num = (int)gNextIndexToSubst[c];
-					char c2 = text[num];
-					num = (num + 1) % text.Length;
-					gNextIndexToSubst[c] = num;
-					c = c2;
+					string choices = (string)SUBSTITUTIONS[c];
+					int next = (int)gNextIndexToSubst[c];
+					char result = choices[next];
+					next = (next + 1) % choices.Length;
+					gNextIndexToSubst[c] = next;
+					c = result;
 				}
 			}
 			return c;
@@ -171,20 +170,20 @@ namespace UI.Localization
 
 		private static string DoMultiSubst(string s)
 		{
-			int num = gSubstMultiNum % 2;
+			int startTurn = gSubstMultiNum % SUBSTMULTI_MOD;
 			foreach (string key in MULTISUBST.Keys)
 			{
 				gSubstMultiNum++;
-				if (gSubstMultiNum % 2 == 1)
+				if (gSubstMultiNum % SUBSTMULTI_MOD == 1)
 				{
-					int num2 = s.IndexOf(key);
-					if (num2 > -1)
+					int matchPos = s.IndexOf(key);
+					if (matchPos > -1)
 					{
-						s = s.Substring(0, num2) + MULTISUBST[key] + s.Substring(num2 + key.Length);
+						s = s.Substring(0, matchPos) + MULTISUBST[key] + s.Substring(matchPos + key.Length);
 					}
 				}
 			}
-			if (gSubstMultiNum % 2 == num)
+			if (gSubstMultiNum % SUBSTMULTI_MOD == startTurn)
 			{
 				gSubstMultiNum++;
 			}
@@ -193,41 +192,36 @@ namespace UI.Localization
 
 		private static string GetSuffix(char lastChar)
 		{
-			string text = SUFFIXES[gSuffixIndex];
+			string suffix = SUFFIXES[gSuffixIndex];
 			gSuffixIndex = (gSuffixIndex + 1) % SUFFIXES.Length;
-			return text;
+			return suffix;
 		}
 
 		private static string SubstituteChars(string text)
 		{
 			text = DoMultiSubst(text);
-			string text2 = "";
-			string text3 = text;
-			foreach (char c in text3)
+			string newText = "";
+			foreach (char c in text)
 			{
-				text2 += GetSubstChar(c);
+				newText += GetSubstChar(c);
 			}
-			return text2;
+			return newText;
 		}
 
 		private static bool WordIsLongEnoughForSuffix(int i, int textsize, string text)
 		{
-			bool result;
-			if (i + 3 < textsize)
+			if (i + MIN_WORDSIZE_FOR_SUFFIX < textsize)
 			{
-				for (int j = i + 1; j < i + 1 + 3; j++)
+				for (int j = i + 1; j < i + 1 + MIN_WORDSIZE_FOR_SUFFIX; j++)
 				{
 					if (!char.IsLetter(text[j]))
 					{
-						result = false;
-						return result;
+						return false;
 					}
 				}
-				result = true;
-				return result;
+				return true;
 			}
-			result = false;
-			return result;
+			return false;
 		}
 
 		public static string Generate(string english)
@@ -235,21 +229,20 @@ namespace UI.Localization
 			string text = "";
 			if (english == null || english.Length <= 0)
 			{
-				string result = text;
-				return result;
+				return text;
 			}
 			int length = english.Length;
-			bool flag = false;
-			int num = -1;
+			bool isLongEnoughForSuffix = false;
+			int wordStart = NOT_YET_STARTED;
 			for (int i = 0; i < length; i++)
 			{
 				char c = english[i];
-				if (num == -1)
+				if (wordStart == NOT_YET_STARTED)
 				{
 					if (char.IsLetter(c))
 					{
-						num = i;
-						flag = WordIsLongEnoughForSuffix(i, length, english);
+						wordStart = i;
+						isLongEnoughForSuffix = WordIsLongEnoughForSuffix(i, length, english);
 					}
 					else
 					{
@@ -258,29 +251,29 @@ namespace UI.Localization
 				}
 				else if (!IsWordChar(c))
 				{
-					text += english.Substring(num, i - num);
-					if (flag)
+					text += english.Substring(wordStart, i - wordStart);
+					if (isLongEnoughForSuffix)
 					{
 						text += GetSuffix(english[i - 1]);
 					}
 					text += c;
-					num = -1;
+					wordStart = NOT_YET_STARTED;
 				}
 			}
-			if (num != -1)
+			if (wordStart != NOT_YET_STARTED)
 			{
-				text += english.Substring(num);
-				if (flag && text.Length > 0)
+				text += english.Substring(wordStart);
+				if (isLongEnoughForSuffix && text.Length > 0)
 				{
 					text += GetSuffix(text[text.Length - 1]);
 				}
 			}
 
 			text = SubstituteChars(text);
-			int num2 = (int)((double)english.Length * 1.28);
-			if (num2 > text.Length + 2)
+			int lengthQuota = (int)(english.Length * LENGTH_RATIO);
+			if (lengthQuota > text.Length + 2)
 			{
-				text += new string(' ', num2 - text.Length - 2).Replace(' ', 'x');
+				text += new string(' ', lengthQuota - text.Length - 2).Replace(' ', 'x');
 			}
 			text = ">" + text + "<";
 
@@ -289,8 +282,8 @@ namespace UI.Localization
 
 		public static void Test()
 		{
-			MessageBox.Show("This is a test string. When Martianized, it should be slightly longer (about 130% of the original). Some of the spaces should be replaced by underscores, and the string should begin with '>' and end with '<'. Martianized versions of English text are used by localizers to do sanity tests of the size, position, and line-wrapping features of a UI.", "Before Martianize");
-			MessageBox.Show(Generate("This is a test string. When Martianized, it should be slightly longer (about 130% of the original). Some of the spaces should be replaced by underscores, and the string should begin with '>' and end with '<'. Martianized versions of English text are used by localizers to do sanity tests of the size, position, and line-wrapping features of a UI."), "After Martianize");
+			MessageBox.Show(TEST_STRING, "Before Martianize");
+			MessageBox.Show(Generate(TEST_STRING), "After Martianize");
 		}
 	}
 }

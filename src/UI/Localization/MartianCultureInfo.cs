@@ -45,8 +45,7 @@ namespace UI.Localization
 		{
 			get
 			{
-				string name = Name;
-				return name;
+				return Name;
 			}
 		}
 
@@ -68,8 +67,7 @@ namespace UI.Localization
 
 		public override string ToString()
 		{
-			string name = Name;
-			return name;
+			return Name;
 		}
 	}
 }
