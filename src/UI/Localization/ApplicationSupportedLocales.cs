@@ -13,42 +13,42 @@ namespace UI.Localization
 		public static List<System.Globalization.CultureInfo> GetSupportedLocales()
 		{
 			string[] files = Directory.GetFiles(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), "*_*.properties");
-			List<string> list = new List<string>(files.Length);
+			List<string> localeFileNames = new List<string>(files.Length);
 			foreach (string path in files)
 			{
-				string text = Path.GetFileNameWithoutExtension(path);
-				text = text.Substring(text.IndexOf('_') + 1).Replace('_', '-');
-				if (!list.Contains(text))
+				string localeName = Path.GetFileNameWithoutExtension(path);
+				localeName = localeName.Substring(localeName.IndexOf('_') + 1).Replace('_', '-');
+				if (!localeFileNames.Contains(localeName))
 				{
-					list.Add(text);
+					localeFileNames.Add(localeName);
 				}
 			}
-			bool flag = false;
-			List<System.Globalization.CultureInfo> list2 = new List<System.Globalization.CultureInfo>(list.Count + 1);
-			foreach (string localeName in list)
+			bool isEngFound = false;
+			List<System.Globalization.CultureInfo> cultureList = new List<System.Globalization.CultureInfo>(localeFileNames.Count + 1);
+			foreach (string localeName in localeFileNames)
 			{
 				System.Globalization.CultureInfo cultureInfo = GetCultureInfo(localeName);
 				if (cultureInfo != null)
 				{
 					if (cultureInfo.ThreeLetterWindowsLanguageName.ToLower().StartsWith("en"))
 					{
-						flag = true;
+						isEngFound = true;
 					}
-					list2.Add(cultureInfo);
+					cultureList.Add(cultureInfo);
 				}
 			}
-			if (!flag)
+			if (!isEngFound)
 			{
 				if (System.Globalization.CultureInfo.CurrentUICulture.ThreeLetterWindowsLanguageName.ToLower().StartsWith("en"))
 				{
-					list2.Insert(0, System.Globalization.CultureInfo.CurrentUICulture);
+					cultureList.Insert(0, System.Globalization.CultureInfo.CurrentUICulture);
 				}
 				else
 				{
-					list2.Insert(0, System.Globalization.CultureInfo.CreateSpecificCulture("en"));
+					cultureList.Insert(0, System.Globalization.CultureInfo.CreateSpecificCulture("en"));
 				}
 			}
-			return list2;
+			return cultureList;
 		}
 
 		public static CultureInfo GetCultureInfo(string localeName)

@@ -62,9 +62,9 @@ namespace UI.Localization
 
 		public static void AddLocalizablePropertyName(Type controlType, string propertyName)
 		{
-			foreach (KeyValuePair<Type, string> msControlSpecificLocalizableProperty in msControlSpecificLocalizableProperties)
+			foreach (KeyValuePair<Type, string> pair in msControlSpecificLocalizableProperties)
 			{
-				if (msControlSpecificLocalizableProperty.Key == controlType && msControlSpecificLocalizableProperty.Value == propertyName)
+				if (pair.Key == controlType && pair.Value == propertyName)
 				{
 					return;
 				}
@@ -77,16 +77,16 @@ namespace UI.Localization
 			ILocalizable localizable = parentControl as ILocalizable;
 			if (localizable != null)
 			{
-				List<Control> excludedControls2 = localizable.GetExcludedControls();
-				if (excludedControls2 != null)
+				List<Control> localExcludedControls = localizable.GetExcludedControls();
+				if (localExcludedControls != null)
 				{
 					if (excludedControls == null)
 					{
-						excludedControls = excludedControls2;
+						excludedControls = localExcludedControls;
 					}
 					else
 					{
-						excludedControls.AddRange(excludedControls2);
+						excludedControls.AddRange(localExcludedControls);
 					}
 				}
 			}
@@ -122,22 +122,22 @@ namespace UI.Localization
 			{
 				return;
 			}
-			foreach (Type msNonLocalizableControl in msNonLocalizableControls)
+			foreach (Type nonLocalizableControlType in msNonLocalizableControls)
 			{
-				if (type == msNonLocalizableControl || type.IsSubclassOf(msNonLocalizableControl))
+				if (type == nonLocalizableControlType || type.IsSubclassOf(nonLocalizableControlType))
 				{
 					return;
 				}
 			}
-			foreach (string msLocalizeablePropertyName in msLocalizeablePropertyNames)
+			foreach (string propertyName in msLocalizeablePropertyNames)
 			{
-				LocalizeProperty(control, msLocalizeablePropertyName);
+				LocalizeProperty(control, propertyName);
 			}
-			foreach (KeyValuePair<Type, string> msControlSpecificLocalizableProperty in msControlSpecificLocalizableProperties)
+			foreach (KeyValuePair<Type, string> localizablePropertyPair in msControlSpecificLocalizableProperties)
 			{
-				if (type == msControlSpecificLocalizableProperty.Key || type.IsSubclassOf(msControlSpecificLocalizableProperty.Key))
+				if (type == localizablePropertyPair.Key || type.IsSubclassOf(localizablePropertyPair.Key))
 				{
-					LocalizeProperty(control, msControlSpecificLocalizableProperty.Value);
+					LocalizeProperty(control, localizablePropertyPair.Value);
 				}
 			}
 		}
@@ -148,17 +148,16 @@ namespace UI.Localization
 			{
 				return;
 			}
-			MemberInfo[] array = parentControl.GetType().FindMembers(MemberTypes.Field, BindingFlags.Instance | BindingFlags.NonPublic, FilterByIContainer, null);
-			if (array.Length == 0)
+			MemberInfo[] members = parentControl.GetType().FindMembers(MemberTypes.Field, BindingFlags.Instance | BindingFlags.NonPublic, FilterByIContainer, null);
+			if (members.Length == 0)
 			{
 				return;
 			}
-			List<ToolTip> list = new List<ToolTip>();
-			MemberInfo[] array2 = array;
-			foreach (MemberInfo memberInfo in array2)
+			List<ToolTip> toolTips = new List<ToolTip>();
+			foreach (MemberInfo memberInfo in members)
 			{
 				FieldInfo fieldInfo = memberInfo as FieldInfo;
-				if (!(fieldInfo == null))
+				if (fieldInfo != null)
 				{
 					IContainer container = fieldInfo.GetValue(parentControl) as IContainer;
 					if (container == null)
@@ -169,34 +168,33 @@ namespace UI.Localization
 					{
 						if (component is ToolTip)
 						{
-							list.Add((ToolTip)component);
+							toolTips.Add((ToolTip)component);
 						}
 					}
 				}
 			}
-			if (list.Count == 0)
+			if (toolTips.Count == 0)
 			{
 				return;
 			}
 			foreach (Control control in parentControl.Controls)
 			{
-				foreach (ToolTip item in list)
+				foreach (ToolTip toolTip in toolTips)
 				{
-					if (!item.CanExtend(control))
+					if (!toolTip.CanExtend(control))
 					{
 						continue;
 					}
-					string toolTip = item.GetToolTip(control);
-					if (toolTip != null)
+					string text = toolTip.GetToolTip(control);
+					if (text != null)
 					{
-						if (toolTip.Length > 0 && !toolTip.StartsWith("_"))
+						if (text.Length > 0 && !text.StartsWith("_"))
 						{
-							item.SetToolTip(control, Resources.StringTable.GetString(toolTip));
+							toolTip.SetToolTip(control, Resources.StringTable.GetString(text));
 						}
 					}
 				}
 			}
-			return;
 		}
 
 		private static void LocalizeProperty(Control control, string propertyName)

@@ -10,14 +10,12 @@ namespace UI.Localization
 
 		public PropertyDescriptorCollection GetProperties(Attribute[] attributes)
 		{
-			PropertyDescriptorCollection result = GetProperties(this, attributes);
-			return result;
+			return GetProperties(this, attributes);
 		}
 
 		public PropertyDescriptorCollection GetProperties()
 		{
-			PropertyDescriptorCollection result = GetProperties(this);
-			return result;
+			return GetProperties(this);
 		}
 
 		public AttributeCollection GetAttributes()
@@ -75,21 +73,21 @@ namespace UI.Localization
 			PropertyDescriptorCollection propertyDescriptorCollection;
 			if (attributes == null)
 			{
-				foreach (KeyValuePair<object, PropertyDescriptorCollection> msRecentPropDescriptorCollection in msRecentPropDescriptorCollections)
+				foreach (KeyValuePair<object, PropertyDescriptorCollection> objAndPropDesc in msRecentPropDescriptorCollections)
 				{
-					if (localizableObject == msRecentPropDescriptorCollection.Key)
+					if (localizableObject == objAndPropDesc.Key)
 					{
-						msRecentPropDescriptorCollections.Remove(msRecentPropDescriptorCollection);
-						msRecentPropDescriptorCollections.Add(msRecentPropDescriptorCollection);
-						return msRecentPropDescriptorCollection.Value;
+						msRecentPropDescriptorCollections.Remove(objAndPropDesc);
+						msRecentPropDescriptorCollections.Add(objAndPropDesc);
+						return objAndPropDesc.Value;
 					}
 				}
 			}
 			PropertyDescriptorCollection properties = ((attributes == null) ? TypeDescriptor.GetProperties(localizableObject, true) : TypeDescriptor.GetProperties(localizableObject, attributes, true));
-			propertyDescriptorCollection = new PropertyDescriptorCollection((PropertyDescriptor[])null);
-			foreach (PropertyDescriptor item in properties)
+			propertyDescriptorCollection = new PropertyDescriptorCollection(null);
+			foreach (PropertyDescriptor descriptor in properties)
 			{
-				propertyDescriptorCollection.Add(new LocalizedPropertyDescriptor(item));
+				propertyDescriptorCollection.Add(new LocalizedPropertyDescriptor(descriptor));
 			}
 			if (attributes == null)
 			{
@@ -104,8 +102,7 @@ namespace UI.Localization
 
 		public static PropertyDescriptorCollection GetProperties(object localizableObject)
 		{
-			PropertyDescriptorCollection result = GetProperties(localizableObject, (Attribute[])null);
-			return result;
+			return GetProperties(localizableObject, null);
 		}
 	}
 }

@@ -20,11 +20,11 @@ namespace UI.Localization
 			get
 			{
 				AttributeCollection attributes = mBasePropertyDescriptor.Attributes;
-				foreach (System.Attribute item in attributes)
+				foreach (System.Attribute attrib in attributes)
 				{
-					if (item.GetType().Equals(typeof(LocalizedPropertyAttribute)))
+					if (attrib.GetType().Equals(typeof(LocalizedPropertyAttribute)))
 					{
-						LocalizedPropertyAttribute localizedPropertyAttribute = (LocalizedPropertyAttribute)item;
+						LocalizedPropertyAttribute localizedPropertyAttribute = (LocalizedPropertyAttribute)attrib;
 						return StringTable.GetString(localizedPropertyAttribute.Name);
 					}
 				}
@@ -37,11 +37,11 @@ namespace UI.Localization
 			get
 			{
 				AttributeCollection attributes = mBasePropertyDescriptor.Attributes;
-				foreach (System.Attribute item in attributes)
+				foreach (System.Attribute attrib in attributes)
 				{
-					if (item.GetType().Equals(typeof(LocalizedPropertyAttribute)))
+					if (attrib.GetType().Equals(typeof(LocalizedPropertyAttribute)))
 					{
-						LocalizedPropertyAttribute localizedPropertyAttribute = (LocalizedPropertyAttribute)item;
+						LocalizedPropertyAttribute localizedPropertyAttribute = (LocalizedPropertyAttribute)attrib;
 						if (localizedPropertyAttribute.Description != null)
 							return StringTable.GetString(localizedPropertyAttribute.Description);
 					}
@@ -52,8 +52,7 @@ namespace UI.Localization
 
 		public override bool CanResetValue(object component)
 		{
-			bool result = mBasePropertyDescriptor.CanResetValue(component);
-			return result;
+			return mBasePropertyDescriptor.CanResetValue(component);
 		}
 
 		public override Type ComponentType
@@ -97,8 +96,7 @@ namespace UI.Localization
 
 		public override bool ShouldSerializeValue(object component)
 		{
-			bool result = mBasePropertyDescriptor.ShouldSerializeValue(component);
-			return result;
+			return mBasePropertyDescriptor.ShouldSerializeValue(component);
 		}
 	}
 }
