@@ -134,7 +134,7 @@ public class PropertiesResourceReader : IResourceReader
     /// </summary>
     static string ReplaceCppParams(string txt)
     {
-        int i3;
+        int percentIndex;
         int startIndex = 0;
 
         while (true)
@@ -143,16 +143,16 @@ public class PropertiesResourceReader : IResourceReader
             // down by one, so "%1 of %2" becomes "{0} of {1}". A doubled "%%" collapses to one
             // "%", and because startIndex already points past it, that remaining "%" is not
             // scanned again: "100%%" becomes "100%".
-            i3 = txt.IndexOf('%', startIndex);
-            if (i3 == -1 || i3 == (txt.Length - 1)) break;
+            percentIndex = txt.IndexOf('%', startIndex);
+            if (percentIndex == -1 || percentIndex == (txt.Length - 1)) break;
             // Scanning resumes after the marker, so the brace text just inserted is never
             // reparsed.
-            startIndex = i3 + 1;
-            char c4 = txt[i3 + 1];
-            if (c4 == '%')
-                txt = txt.Substring(0, i3) + txt.Substring(i3 + 1);
-            else if (char.IsDigit(c4))
-                txt = txt.Substring(0, i3) + "{" + ((char)(c4 - '\x0001')) + "}" + txt.Substring(i3 + 2);
+            startIndex = percentIndex + 1;
+            char next = txt[percentIndex + 1];
+            if (next == '%')
+                txt = txt.Substring(0, percentIndex) + txt.Substring(percentIndex + 1);
+            else if (char.IsDigit(next))
+                txt = txt.Substring(0, percentIndex) + "{" + ((char)(next - '\x0001')) + "}" + txt.Substring(percentIndex + 2);
         }
         return txt;
     }
@@ -224,50 +224,50 @@ public class PropertiesResourceReader : IResourceReader
     /// </summary>
     static string ReplaceEscapes(string txt)
     {
-        int i3;
+        int escapeIndex;
         int startIndex = 0;
         while (true)
         {
             // Each pass handles one backslash escape. startIndex is set to just past the escape's
             // output, so a produced backslash or character is not re-read: "\\\\" yields "\\".
-            i3 = txt.IndexOf('\\', startIndex);
-            if (i3 == -1 || i3 == (txt.Length - 1)) break;
-            startIndex = i3 + 1;
-            char c4 = txt[startIndex];
+            escapeIndex = txt.IndexOf('\\', startIndex);
+            if (escapeIndex == -1 || escapeIndex == (txt.Length - 1)) break;
+            startIndex = escapeIndex + 1;
+            char escapedChar = txt[startIndex];
             // Newlines and tabs are common with Java based printf strings,
             // so convert these strings to the native representation.
-            switch (c4)
+            switch (escapedChar)
             {
                 case 'r' :
-                    txt = txt.Substring(0, i3) + '\r' + txt.Substring(i3 + 2);
+                    txt = txt.Substring(0, escapeIndex) + '\r' + txt.Substring(escapeIndex + 2);
                     break;
                 case 'n' :
-                    txt = txt.Substring(0, i3) + '\n' + txt.Substring(i3 + 2);
+                    txt = txt.Substring(0, escapeIndex) + '\n' + txt.Substring(escapeIndex + 2);
                     break;
                 case 't' :
-                    txt = txt.Substring(0, i3) + '\t' + txt.Substring(i3 + 2);
+                    txt = txt.Substring(0, escapeIndex) + '\t' + txt.Substring(escapeIndex + 2);
                     break;
                 case '\"' :
-                    txt = txt.Substring(0, i3) + '\"' + txt.Substring(i3 + 2);
+                    txt = txt.Substring(0, escapeIndex) + '\"' + txt.Substring(escapeIndex + 2);
                     break;
                 case 'x' : // convert hex to unicode
                     // \xHH takes exactly two hex digits; "\x41" becomes 'A'. If fewer than two
                     // characters follow, the text is left as it is.
-                    if (i3 < (txt.Length - 3))
+                    if (escapeIndex < (txt.Length - 3))
                     {
                         // A non-hex digit makes Parse throw. Load catches that, and the whole line
                         // is dropped.
-                        int codeInt = Int32.Parse(txt.Substring(i3 + 2, 2), 
+                        int codeInt = Int32.Parse(txt.Substring(escapeIndex + 2, 2), 
                             System.Globalization.NumberStyles.AllowHexSpecifier);
-                        txt = txt.Substring(0, i3) + new string((char) codeInt, 1) + txt.Substring(i3 + 4);
+                        txt = txt.Substring(0, escapeIndex) + new string((char) codeInt, 1) + txt.Substring(escapeIndex + 4);
                     }
                     break;
                 case 'u' : // convert unicode to unicode
-                    if (i3 < (txt.Length - 5))
+                    if (escapeIndex < (txt.Length - 5))
                     {
-                        int codeInt = Int32.Parse(txt.Substring(i3 + 2, 4),
+                        int codeInt = Int32.Parse(txt.Substring(escapeIndex + 2, 4),
                             System.Globalization.NumberStyles.AllowHexSpecifier);
-                        txt = txt.Substring(0, i3) + new string((char) codeInt, 1) + txt.Substring(i3 + 6);
+                        txt = txt.Substring(0, escapeIndex) + new string((char) codeInt, 1) + txt.Substring(escapeIndex + 6);
                     }
                     break;
                 case 'v' :
@@ -276,7 +276,7 @@ public class PropertiesResourceReader : IResourceReader
                 default :
                     // Any other escaped character is kept literally with its backslash removed, so
                     // "\=" becomes "=" and "\#" becomes "#".
-                    txt = txt.Substring(0, i3) + txt.Substring(startIndex);
+                    txt = txt.Substring(0, escapeIndex) + txt.Substring(startIndex);
                     break;
             }
         }
@@ -356,9 +356,9 @@ public class PropertiesResourceReader : IResourceReader
             // starting with '#' or '!' is data.
             if (eatEmptyAndComment)
             {
-                if (c == '#')
+                if (c == kCommentChar)
                     continue;
-                if (c == '!')
+                if (c == kAltCommentChar)
                     continue;
             }
             eatEmptyAndComment = false;
@@ -380,7 +380,7 @@ public class PropertiesResourceReader : IResourceReader
     public void Load(StreamReader sr)
     {
         // Increment the line count of the underlying read stream
-        int sc = 1;
+        int lineCount = 1;
 
         // For every non-comment line: parse the data
         while (true)
@@ -393,7 +393,7 @@ public class PropertiesResourceReader : IResourceReader
                 if (line.Length == 0)
                     break;
 
-                sc++;
+                lineCount++;
                 // Escapes are replaced after the split so that escaped separators survive into the
                 // key. Format-marker conversion is applied to values only.
                 string[] kvStr = ParseLine(line);
@@ -601,7 +601,7 @@ public class PropertiesResourceSet : ResourceSet
             }
         }
 
-        return (PropertiesResourceSet) null;
+        return null;
     }
 
     ///////////////////////////////////////////////////////////////////////////
@@ -644,11 +644,10 @@ public class PropertiesResourceSet : ResourceSet
             // a foreignLang-country.propertiesExtension.
             if (createIfNotExists && ! cultureInfo.IsNeutralCulture)
             {
-                twoLetterCi = cultureInfo;
-                filename = PropertiesResourceReader.GetFileNameForBasePlusCulture(baseName, twoLetterCi.Name);
+                filename = PropertiesResourceReader.GetFileNameForBasePlusCulture(baseName, cultureInfo.Name);
                 nextName = System.IO.Path.Combine(resourceFolder, filename);
                 if (System.IO.File.Exists(nextName))
-                    rs = new PropertiesResourceSet(nextName, twoLetterCi);
+                    rs = new PropertiesResourceSet(nextName, cultureInfo);
             }
 
             // If the passed in Culture Info isn't invariant, then look for a
@@ -656,7 +655,6 @@ public class PropertiesResourceSet : ResourceSet
             if (! cultureInfo.Equals(CultureInfo.InvariantCulture))
             {
                 // extrapolate the language culture from the specified culture
-                string locale = cultureInfo.TwoLetterISOLanguageName;
                 // Constructing a CultureInfo from a language code can throw for unsupported names.
                 // That case simply skips the language tier.
                 try
@@ -976,7 +974,7 @@ public class ResManagerEx : System.Resources.ResourceManager
         // order.
         string value = InternalGetString(name, cultureInfo);
 
-        if (value == (string) null && mFacilityName != null && gAllMgrs != null)
+        if (value == null && mFacilityName != null && gAllMgrs != null)
         {
             // At this point we have not found the name. Let's search other 
             // ResManagerEx's in the list for a matching name.
@@ -1098,7 +1096,7 @@ public class ResManagerEx : System.Resources.ResourceManager
         string value = InternalGetString(name, Culture);
 
         if (value != null)
-            ret = this as ResManagerEx;
+            ret = this;
 
         if (value == null && mFacilityName != null && gAllMgrs != null)
         {
@@ -1261,8 +1259,6 @@ public class ResManagerEx : System.Resources.ResourceManager
                 System.IO.FileInfo fileInfo = new System.IO.FileInfo(fullPath);
                 if (fileInfo.Exists && fileInfo.Extension == PropertiesResourceReader.Extension)
                 {
-                    System.IO.Path.GetFileName(fullPath);
-
                     if (GetRscMgr(fileInfo.Name, fileInfo.DirectoryName) == null)
                     {
                         // Only existing files with exactly ".properties" as their extension
@@ -1436,7 +1432,7 @@ public class ResManagerEx : System.Resources.ResourceManager
                 }
 
                 System.Reflection.Assembly asmbly = System.Reflection.Assembly.Load(assemblyName);
-                if (asmbly != (System.Reflection.Assembly)null)
+                if (asmbly != null)
                 { 
                     fullPath = System.IO.Path.GetDirectoryName(asmbly.GetLoadedModules()[0].FullyQualifiedName);
                     fullPath = System.IO.Path.GetFullPath(System.IO.Path.Combine(fullPath, resourceFolder));
