@@ -385,8 +385,7 @@ public class Result : Exception
 
 		Severity eSeverity = GetSeverity();
 		// Success carries no severity prefix, so the text is returned as it is.
-		if (eSeverity == 0)
-			// SUCCESS
+		if (eSeverity == Severity.SUCCESS)
 			return bIncludedStackTrace;
 
 		// add message class text if we still have a prefix
@@ -562,7 +561,7 @@ public class Result : Exception
 			strBuf.Append(iNumArgs);
 			strBuf.Append(']');
 			if (args != null)
-				foreach (object obj in (object[])args)
+				foreach (object obj in args)
 				{
 					strBuf.Append(' ');
 					Serialize(strBuf, obj);
@@ -1140,18 +1139,18 @@ public class Result : Exception
 		uint uResultCode = Argument.ReadHexUInt(strStrm);
 
 		// parse symbolic name
-		string mID = Argument.ReadString(strStrm);
+		string symName = Argument.ReadString(strStrm);
 
 		// treat the generic case of success differently so result codes
 		// don't have to have to be defined just for it
-		bool bGenericSuccess = (mID.Length == 0) || (uResultCode == 0);
+		bool bGenericSuccess = (symName.Length == 0) || (uResultCode == 0);
 		if (bGenericSuccess)
-			mID = kGenericSymName;
+			symName = kGenericSymName;
 		strStrm.SkipWhiteSpace();
 
 		Result result;
 		// treat generic success as a special case
-		result = new Result(mID);
+		result = new Result(symName);
 		if (bGenericSuccess)
 			// this handles the case where an matching result might not
 			// exist - its messages should always exist
@@ -1422,9 +1421,8 @@ public class Result : Exception
 	{
 		try
 		{
-			int rm = 0;
-			rm += ResManagerEx.AddMatchingRscMgrs(".*Results");
-			rm += ResManagerEx.AddMatchingRscMgrs(".*ResultCodes");
+			ResManagerEx.AddMatchingRscMgrs(".*Results");
+			ResManagerEx.AddMatchingRscMgrs(".*ResultCodes");
 			ResManagerEx.AddMatchingRscMgrs("NBase");
 
 			// capture NBase for default string lookup
