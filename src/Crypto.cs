@@ -272,7 +272,6 @@ public class Crypto
         byte temp = 0;
         int loop = 0;
         StringBuilder sb;
-        string hexVal;
 
         if ((bArray == null) || (bArray.Length <= 0))
         {
@@ -292,8 +291,7 @@ public class Crypto
             temp = (byte)(bArray[loop] & 0x0f);
             sb.Append(hex[temp]);
         }
-        hexVal = sb.ToString();
-        return hexVal;
+        return sb.ToString();
     }
 
     private ArrayList parse(string data, string token)
@@ -498,10 +496,7 @@ public class Crypto
 
         if (mAlgorithm.Equals(CryptoAlgorithm.TripleDes))
         {
-            byte[] plaintBytes;
             ICryptoTransform desencrypt;
-
-            plaintBytes = data;
 
             desencrypt = provider.CreateEncryptor(mDESKey, mIV);
 
@@ -510,7 +505,7 @@ public class Crypto
             {
                 using (cs = new CryptoStream(ms, desencrypt, CryptoStreamMode.Write))
                 {
-                    cs.Write(plaintBytes, 0, plaintBytes.Length);
+                    cs.Write(data, 0, data.Length);
                     cs.FlushFinalBlock();
                 }
                 return (ms.ToArray());

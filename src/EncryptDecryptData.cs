@@ -21,9 +21,9 @@ public class EncryptDecryptData
     /// above then it returns -1.</returns>
     private Int32 HexToInt(Char ch)
     {
-        if (ch >= '0' && ch <= '9') return (ch - 48);
-        if (ch >= 'a' && ch <= 'f') return (ch - 97 + 10);
-        if (ch >= 'A' && ch <= 'F') return (ch - 65 + 10);
+        if (ch >= '0' && ch <= '9') return (ch - '0');
+        if (ch >= 'a' && ch <= 'f') return (ch - 'a' + 10);
+        if (ch >= 'A' && ch <= 'F') return (ch - 'A' + 10);
         return -1;
     }
 
@@ -53,8 +53,7 @@ public class EncryptDecryptData
             b = (Byte)(bArray[i] & 0x0F);
             sb.Append(mapArray[b]);
         }
-        string ec = sb.ToString();
-        return ec;
+        return sb.ToString();
     }
 
     /// <summary>
@@ -113,8 +112,7 @@ public class EncryptDecryptData
             
             byte[] iv = { 0x32, 0x33, 0x34, 0x35, 0x36, 0x37, 0x38, 0x39 };
 
-            Crypto cod = null;
-            cod = new Crypto(CryptoAlgorithm.TripleDes);
+            Crypto cod = new Crypto(CryptoAlgorithm.TripleDes);
             cod.setIV(iv);
 
             // set the key length
@@ -155,8 +153,7 @@ public class EncryptDecryptData
 
             byte[] iv = { 0x32, 0x33, 0x34, 0x35, 0x36, 0x37, 0x38, 0x39 };
 
-            Crypto cod = null;
-            cod = new Crypto(CryptoAlgorithm.TripleDes);
+            Crypto cod = new Crypto(CryptoAlgorithm.TripleDes);
             cod.setIV(iv);
 
             // set the key length
