@@ -18,8 +18,7 @@ namespace Resources
         {
             // The first call builds the singleton. An unknown name returns null rather than
             // throwing.
-            ResourceLocator resLocator = GetReference();
-            return resLocator.GetManifestResourceStreamImpl(resourceName);
+            return GetReference().GetManifestResourceStreamImpl(resourceName);
         }
 
         /// <summary>
@@ -28,8 +27,7 @@ namespace Resources
         /// </summary>
         public static void AddDynamicallyLoadedAssembly(Assembly dynamicAssembly)
         {
-            ResourceLocator fixedService = GetReference();
-            fixedService.FindResources(dynamicAssembly);
+            GetReference().FindResources(dynamicAssembly);
         }
 
         /// <summary>

@@ -100,17 +100,14 @@ namespace Resources
         /// </summary>
         public static void ChangeCulture()
         {
-            StringTable table = Instance;
-
-            table.RebuildStringLookupTable();
+            Instance.RebuildStringLookupTable();
         }
 
         public static void AddDynamicallyLoadedAssembly(Assembly dynamicAssembly)
         {
             lock (instanceLock)
             {
-                StringTable fixedService = Instance;
-                fixedService.AddAssembly(dynamicAssembly);
+                Instance.AddAssembly(dynamicAssembly);
             }
         }
 

@@ -169,15 +169,15 @@ namespace Alvovio.Resources
         {
             if (ResourceLocator.IsAlvovioAssembly(assembly))
             {
-                AssemblyName ai = assembly.GetName();
+                AssemblyName assemblyName = assembly.GetName();
                 string resLoc = string.Format(ResourceLocation, assembly.ManifestModule.Name);
 
                 if (!mAssemblyToManagerMap.ContainsKey(assembly))
                 {
                     string baseName = GetStringResourceName(assembly);
-                    if (baseName == null) baseName = ai.Name;
+                    if (baseName == null) baseName = assemblyName.Name;
 
-                    ResManagerEx rm = new ResManagerEx(ai.Name, resLoc, baseName, assembly);
+                    ResManagerEx rm = new ResManagerEx(assemblyName.Name, resLoc, baseName, assembly);
 
                     mAssemblyToManagerMap[assembly] = rm;
                     AddAssemblyStringsToLookupTable(assembly, rm);
