@@ -67,8 +67,6 @@ namespace dotNetBase
 				this.logFileName	= AbsoluteLogFileName;
 			this.maxLogFileSize		= MaximumLogFileSize;
 
-			FileInfo oLogFileInfo	= new FileInfo(this.logFileName);
-
 			XmlDocument oLogDoc     = new XmlDocument();
 			// An existing file is left untouched here. It is only checked for size and reloaded
 			// when the next entry is written.
